@@ -155,9 +155,9 @@ namespace iFactory.Device
             // are ignored.
             foreach (var (key,list) in _deviceValueComponents)
             {
-                DateTime.ParseExact(deserializeObject[key]["LastUpdateTime"].ToString(), "yyyy-MM-dd HH:mm:ss:fff", CultureInfo.InvariantCulture);
                 if (deserializeObject.TryGetValue(key,out var value))
                 {
+                    DateTime.ParseExact(deserializeObject[key]["LastUpdateTime"].ToString(), "yyyy-MM-dd HH:mm:ss:fff", CultureInfo.InvariantCulture);
                     JObject obj = value.ToObject<JObject>();
                     foreach (var component in list)
                     {

@@ -1,0 +1,49 @@
+// Stand-in for the Unity engine, which does not run here: the members that this project calls.
+using System.Reflection;
+namespace UnityEngine
+{
+    public class SerializeField : Attribute
+    {
+    }
+
+    public class SerializeReference : Attribute
+    {
+    }
+
+    public class Object
+    {
+        private readonly CancellationTokenSource _destroyed = new();
+
+        public CancellationToken destroyCancellationToken => _destroyed.Token;
+
+        public static void Destroy(Object obj) => obj._destroyed.Cancel();
+    }
+
+    public class GameObject
+    {
+        internal readonly List<MonoBehaviour> _components = new();
+        private readonly List<GameObject> _children = new();
+
+        public GameObject(GameObject parent = null) => parent?._children.Add(this);
+
+        public T AddComponent<T>() where T : MonoBehaviour, new()
+        {
+            var component = new T { gameObject = this };
+            _components.Add(component);
+            return component;
+        }
+
+        public void SendMessage(string methodName) => _components.ForEach(component => component.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(component, null));
+
+        internal IEnumerable<T> GetComponentsInChildren<T>() => _components.OfType<T>().Concat(_children.SelectMany(child => child.GetComponentsInChildren<T>()));
+    }
+
+    public class MonoBehaviour : Object
+    {
+        public GameObject gameObject { get; internal set; }
+
+        public T[] GetComponentsInChildren<T>() => gameObject.GetComponentsInChildren<T>().ToArray();
+
+        public bool TryGetComponent<T>(out T component) => (component = gameObject._components.OfType<T>().FirstOrDefault()) != null;
+    }
+}
