@@ -21,7 +21,7 @@ namespace UnityEngine
 
     public class GameObject
     {
-        internal readonly List<MonoBehaviour> _components = new();
+        internal readonly List<MonoBehaviour> Components = new();
         private readonly List<GameObject> _children = new();
 
         public GameObject(GameObject parent = null) => parent?._children.Add(this);
@@ -29,13 +29,13 @@ namespace UnityEngine
         public T AddComponent<T>() where T : MonoBehaviour, new()
         {
             var component = new T { gameObject = this };
-            _components.Add(component);
+            Components.Add(component);
             return component;
         }
 
-        public void SendMessage(string methodName) => _components.ForEach(component => component.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(component, null));
+        public void SendMessage(string methodName) => Components.ForEach(component => component.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(component, null));
 
-        internal IEnumerable<T> GetComponentsInChildren<T>() => _components.OfType<T>().Concat(_children.SelectMany(child => child.GetComponentsInChildren<T>()));
+        internal IEnumerable<T> GetComponentsInChildren<T>() => Components.OfType<T>().Concat(_children.SelectMany(child => child.GetComponentsInChildren<T>()));
     }
 
     public class MonoBehaviour : Object
@@ -44,6 +44,6 @@ namespace UnityEngine
 
         public T[] GetComponentsInChildren<T>() => gameObject.GetComponentsInChildren<T>().ToArray();
 
-        public bool TryGetComponent<T>(out T component) => (component = gameObject._components.OfType<T>().FirstOrDefault()) != null;
+        public bool TryGetComponent<T>(out T component) => (component = gameObject.Components.OfType<T>().FirstOrDefault()) != null;
     }
 }
