@@ -157,7 +157,7 @@ namespace iFactory.Device
             {
                 if (deserializeObject.TryGetValue(key,out var value))
                 {
-                    DateTime.ParseExact(deserializeObject[key]["LastUpdateTime"].ToString(), "yyyy-MM-dd HH:mm:ss:fff", CultureInfo.InvariantCulture);
+                    var lastUpdateTime = deserializeObject[key]["LastUpdateTime"] is { } time ? DateTime.ParseExact(time.ToString(), "yyyy-MM-dd HH:mm:ss:fff", CultureInfo.InvariantCulture) : DateTime.Now;
                     JObject obj = value.ToObject<JObject>();
                     foreach (var component in list)
                     {
@@ -166,7 +166,7 @@ namespace iFactory.Device
                         if (obj.TryGetValue(component.Path, out var token))
                         {
                             component.Value = token.ToString();
-                            component.LastUpdateTime = DateTime.Now;
+                            component.LastUpdateTime = lastUpdateTime;
                         }
                     }
                 }

@@ -37,7 +37,7 @@ namespace BITKit
 
         public bool AllowUpdateWithoutReset => DateTime.Now >= _due;
 
-        public void Reset(bool immediately) => _due = immediately ? DateTime.Now : DateTime.Now.AddSeconds(_seconds);
+        public void Reset(bool immediately) => _due = DateTime.Now.AddSeconds(immediately ? 0 : _seconds);
     }
 
     public static class DI

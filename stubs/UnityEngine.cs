@@ -33,7 +33,7 @@ namespace UnityEngine
             return component;
         }
 
-        public void SendMessage(string methodName) => Components.ForEach(component => component.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(component, null));
+        public void SendMessage(string methodName) => Components.ForEach(component => component.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.NonPublic)?.Invoke(component, null));
 
         internal IEnumerable<T> GetComponentsInChildren<T>() => Components.OfType<T>().Concat(_children.SelectMany(child => child.GetComponentsInChildren<T>()));
     }

@@ -26,7 +26,7 @@ public class DeviceServiceTests
         var message = Message("A", 1)[..^1] + "," + Message("B", 2)[1..];
         _service.ApplyJson(message);
         _scene.Host.SendMessage("Update");
-        Assert.Equal(("1", "2", 3), (_a.Value, added.Value, _events.Count));
+        Assert.Equal(("1", "2", 3, new DateTime(2026, 12, 13, 10, 0, 0, 123)), (_a.Value, added.Value, _events.Count, _a.LastUpdateTime));
         Thread.Sleep(1100);
         _scene.Host.SendMessage("Update");
         _scene.Host.SendMessage("Update");
@@ -64,7 +64,7 @@ public class DeviceServiceTests
         _service.StartPlayback();
         _service.ApplyJson(Message("A", 2));
         Assert.Null(_a.Value);
-        _service.SetPlayback(Message("A", 3));
+        _service.SetPlayback("""{"A":{"Speed":3}}""");
         Assert.Equal("3", _a.Value);
         _service.StopPlayback();
         _service.ApplyJson(Message("A", 4));
