@@ -157,7 +157,7 @@ namespace iFactory.Device
             {
                 if (deserializeObject.TryGetValue(key,out var value))
                 {
-                    var lastUpdateTime = deserializeObject[key]["LastUpdateTime"] is { } time ? DateTime.ParseExact(time.ToString(), "yyyy-MM-dd HH:mm:ss:fff", CultureInfo.InvariantCulture) : DateTime.Now;
+                    var lastUpdateTime = value["LastUpdateTime"] is { } time ? DateTime.ParseExact(time.ToString(), "yyyy-MM-dd HH:mm:ss:fff", CultureInfo.InvariantCulture) : DateTime.Now;
                     JObject obj = value.ToObject<JObject>();
                     foreach (var component in list)
                     {
