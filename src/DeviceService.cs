@@ -150,12 +150,12 @@ namespace iFactory.Device
 
         private void ApplyJsonInternal(string json)
         {
-            var deserializeObject = JObject.Parse(json);
+            var message = JObject.Parse(json);
             // Only devices registered from entities are visited. JSON keys that match no device
             // are ignored.
             foreach (var (key,list) in _deviceValueComponents)
             {
-                if (deserializeObject.TryGetValue(key,out var value))
+                if (message.TryGetValue(key,out var value))
                 {
                     var lastUpdateTime = value["LastUpdateTime"] is { } time ? DateTime.ParseExact(time.ToString(), "yyyy-MM-dd HH:mm:ss:fff", CultureInfo.InvariantCulture) : DateTime.Now;
                     JObject obj = value.ToObject<JObject>();
