@@ -54,20 +54,20 @@ namespace iFactory.Device
 
         
 
-        private void OnRemove(IEntity obj)
+        private void OnRemove(IEntity entity)
         {
             // Entities without a device id are never tracked.
-            if(!obj.TryGetComponent<IDeviceIdComponent>(out var deviceIdComponent))return;
+            if(!entity.TryGetComponent<IDeviceIdComponent>(out var deviceIdComponent))return;
             _entities.TryRemove(deviceIdComponent.Id,out _);
             _deviceValueComponents.TryRemove(deviceIdComponent.Id,out _);
         }
 
-        private void OnAdd(IEntity obj)
+        private void OnAdd(IEntity entity)
         {
-            if(!obj.TryGetComponent<IDeviceIdComponent>(out var deviceIdComponent))return;
+            if(!entity.TryGetComponent<IDeviceIdComponent>(out var deviceIdComponent))return;
 
-            _entities.TryAdd(deviceIdComponent.Id, obj);
-            _deviceValueComponents.GetOrCreate(deviceIdComponent.Id).AddRange(obj.As<MonoBehaviour>().GetComponentsInChildren<IDeviceValueComponent>());
+            _entities.TryAdd(deviceIdComponent.Id, entity);
+            _deviceValueComponents.GetOrCreate(deviceIdComponent.Id).AddRange(entity.As<MonoBehaviour>().GetComponentsInChildren<IDeviceValueComponent>());
         }
 
         private void Dispose()
@@ -76,11 +76,11 @@ namespace iFactory.Device
             entitiesService.OnRemove -= OnRemove;
         }
 
-        private void OnConnect(bool obj)
+        private void OnConnect(bool connected)
         {
-            isConnected = obj;
+            isConnected = connected;
 
-            if (obj)
+            if (connected)
             {
                 OnConnected?.Invoke();
                 return;
